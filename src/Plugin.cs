@@ -27,8 +27,8 @@ namespace Cyneno.ItemSpawnerTweaks
         internal static ExceptionCatcher ExceptionCatcher = null!;
 
         public const string Id = "Cyneno.ItemSpawnerTweaks";
-        public static string Name => "ItemSpawnerTweaks";
-        public static string Version => "1.2.2";
+        public const string Name = "ItemSpawnerTweaks";
+        public const string Version = "1.2.2";
 
         private void Awake()
         {
