@@ -120,6 +120,15 @@ namespace Cyneno.ItemSpawnerTweaks.Tests
             spawner = Load("Default open page = WelcomePage");
             spawner.BTN_Details_PressTutorialVaultButton();
             Assert.Equal(6, spawner.BTNSet_Cat.SelectedButton);
+
+            // Each spawner highlights its own top bar, also after another one started.
+            spawner = Load("Default open page = WelcomePage");
+            var other = ItemSpawnerV2.Create(false);
+            Engine.Step();
+            spawner.BTN_Details_PressTutorialVaultButton();
+            spawner.SetPageMode((int)ItemSpawnerV2.PageMode.ManageLocal);
+            Engine.Step();
+            Assert.Equal((6, 0), (spawner.BTNSet_Cat.SelectedButton, other.BTNSet_Cat.SelectedButton));
         }
 
         [Theory]

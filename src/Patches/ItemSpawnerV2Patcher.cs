@@ -27,9 +27,8 @@ namespace Cyneno.ItemSpawnerTweaks.Patches
 
         /// <summary>
         /// These are shared by all spawners. Each spawner's Start overwrites them with its own
-        /// objects.
+        /// objects and uses them at once; the top bar, used later, is kept on the spawner's tag.
         /// </summary>
-        private static OptionsPanel_ButtonSet? _topBarCategoryButtonSet;
         private static OptionsPanel_ButtonSet? _itemDetailsListModeButtonSet;
         private static FVRPointableButton? _saveLoadCategoryButton;
 
@@ -94,7 +93,7 @@ namespace Cyneno.ItemSpawnerTweaks.Patches
 
             if (topBarCategory.HasValue)
             {
-                _topBarCategoryButtonSet?.SetSelectedButton(topBarCategory.Value);
+                tag.TopBarCategoryButtonSet?.SetSelectedButton(topBarCategory.Value);
             }
 
             Plugin.Log.LogInfo("Finished setting initial item spawner preferences.");
@@ -117,11 +116,11 @@ namespace Cyneno.ItemSpawnerTweaks.Patches
                 Plugin.Log.LogError($"{nameof(_saveLoadCategoryButton)} is null");
             }
 
-            _topBarCategoryButtonSet = spawnerTransform.Find("Canvas/0_TopBar/BTNSet_Cat")
+            tag.TopBarCategoryButtonSet = spawnerTransform.Find("Canvas/0_TopBar/BTNSet_Cat")
                 ?.GetComponentInChildren<OptionsPanel_ButtonSet>(true);
-            if (_topBarCategoryButtonSet == null)
+            if (tag.TopBarCategoryButtonSet == null)
             {
-                Plugin.Log.LogError($"{nameof(_topBarCategoryButtonSet)} is null");
+                Plugin.Log.LogError($"{nameof(tag.TopBarCategoryButtonSet)} is null");
             }
 
             _itemDetailsListModeButtonSet = spawnerTransform.Find("Canvas/3_ItemDetailsPage/BTNSet_DetailListMode")
@@ -180,7 +179,8 @@ namespace Cyneno.ItemSpawnerTweaks.Patches
                 return;
             }
 
-            _topBarCategoryButtonSet?.SetSelectedButton(TopBarCategorySaveAndLoadButtonIndex);
+            __instance.GetComponent<ItemSpawnerV2Tag>()?.TopBarCategoryButtonSet
+                ?.SetSelectedButton(TopBarCategorySaveAndLoadButtonIndex);
         }
 
         [HarmonyPostfix]
@@ -192,16 +192,18 @@ namespace Cyneno.ItemSpawnerTweaks.Patches
             if (i == (int)ItemSpawnerV2.PageMode.ManageLocal)
             {
                 // runs in the next game frame to let the game do its things, and we can apply our preference later.
-                CoroutineRunner.Run(ScheduleSetCategoryButtonSetToSaveLoad());
+                CoroutineRunner.Run(ScheduleSetCategoryButtonSetToSaveLoad(
+                    __instance.GetComponent<ItemSpawnerV2Tag>()?.TopBarCategoryButtonSet));
             }
         }
 
-        private static IEnumerator ScheduleSetCategoryButtonSetToSaveLoad()
+        private static IEnumerator ScheduleSetCategoryButtonSetToSaveLoad(
+            OptionsPanel_ButtonSet? topBarCategoryButtonSet)
         {
             // A realtime wait is not slowed by the time scale.
             yield return new WaitForSecondsRealtime(0.005f);
 
-            _topBarCategoryButtonSet?.SetSelectedButton(TopBarCategorySaveAndLoadButtonIndex);
+            topBarCategoryButtonSet?.SetSelectedButton(TopBarCategorySaveAndLoadButtonIndex);
         }
     }
 }
