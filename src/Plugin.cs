@@ -45,17 +45,12 @@ namespace Cyneno.ItemSpawnerTweaks
         {
             yield return new WaitUntil(() => ManagerSingleton<GM>.Instance != null);
 
-            var versionUpdateNumber = GM.Version_UpdateNumber;
-            var versionAlphaNumber = GM.Version_AlphaNumber;
-            var versionPatchNumber = GM.Version_PatchNumber;
-            var versionBuildIndex = GM.Version_BuildIndex;
-
-            Log.LogInfo($"GM Versions: update '{versionUpdateNumber}', alpha '{versionAlphaNumber}', patch {versionPatchNumber}, 'build {versionBuildIndex}'");
+            Log.LogInfo($"GM Versions: update '{GM.Version_UpdateNumber}', alpha '{GM.Version_AlphaNumber}', patch {GM.Version_PatchNumber}, 'build {GM.Version_BuildIndex}'");
             
             const int requiredUpdateVersion = 120;
             // Below the required update, no patch is applied and no scene hook is added, so the
             // mod does nothing.
-            if (versionUpdateNumber < requiredUpdateVersion)
+            if (GM.Version_UpdateNumber < requiredUpdateVersion)
             {
                 Log.LogFatal($"Incompatible version detected! You must update H3VR to at least " +
                              $"U{requiredUpdateVersion} to use this mod. You might need to change your game branch.");

@@ -139,11 +139,10 @@ namespace Cyneno.ItemSpawnerTweaks.Patches
                 return;
             }
 
-            var allVaultFileListChildren = vaultFileListGameO.GetAllChildren();
             var buttonIndex = 0;
             // The index counts only BTN_FileList children, in child order. It must follow the same
             // order as the list's _fileButtons, because the preview uses it to pick the file.
-            foreach (var vaultFileButtonGameO in allVaultFileListChildren)
+            foreach (var vaultFileButtonGameO in vaultFileListGameO.GetAllChildren())
             {
                 if (!vaultFileButtonGameO.name.StartsWith("BTN_FileList"))
                 {

@@ -16,8 +16,7 @@ namespace Cyneno.ItemSpawnerTweaks.Patches
         [HarmonyPatch(nameof(ItemSpawnerV2_VaultFileDetails.SetFile))]
         private static void SetFile_Postfix(ItemSpawnerV2_VaultFileDetails __instance)
         {
-            var spawner = Spawner(__instance);
-            var spawnerV2Tag = spawner.GetComponent<ItemSpawnerV2Tag>();
+            var spawnerV2Tag = Spawner(__instance).GetComponent<ItemSpawnerV2Tag>();
             // A spawner without a tag was never set up by the Start patch and is left alone. The
             // Unity bool check is also false for a destroyed component.
             if (!spawnerV2Tag)
