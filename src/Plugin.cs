@@ -67,14 +67,14 @@ namespace Cyneno.ItemSpawnerTweaks
             
             // This is hooked only after patching. It fires on every scene load, additive ones
             // included.
-            SceneManager.sceneLoaded += CleanupWeakCaches;
+            SceneManager.sceneLoaded += ClearButtonTagsCache;
         }
 
         /// <summary>
         /// Cached buttons belong to the scene that was just replaced. Clearing the cache stops it
         /// from holding and growing with destroyed keys.
         /// </summary>
-        private void CleanupWeakCaches(Scene scene, LoadSceneMode loadSceneMode)
+        private void ClearButtonTagsCache(Scene scene, LoadSceneMode loadSceneMode)
         {
             PreviewVaultFileOnHoverButtonPatcher.ButtonTagsCache.Clear();
         }
