@@ -108,7 +108,7 @@ namespace Cyneno.ItemSpawnerTweaks
             BindFields();
             // This runs after BindFields, so every entry already exists when the mod panel reads
             // the file.
-            Sodalite.ModPanel.UniversalModPanel.RegisterPluginSettings(pluginInfo, _configFile);
+            UniversalModPanel.RegisterPluginSettings(pluginInfo, _configFile);
         }
 
         private void BindFields()
