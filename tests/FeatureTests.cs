@@ -14,10 +14,10 @@ using Xunit;
 namespace Cyneno.ItemSpawnerTweaks.Tests
 {
     /// <summary>
-    /// One test a job, through the host's start: the plug-in loaded as BepInEx does, GM, one
+    /// One test per feature, through the host's start: the plug-in loaded as BepInEx does, GM, one
     /// spawner, then the host's commands and its state line.
     /// </summary>
-    public class JobTests
+    public class FeatureTests
     {
         private static readonly Type[] PatchClasses =
         [
@@ -41,7 +41,7 @@ namespace Cyneno.ItemSpawnerTweaks.Tests
                 File.WriteAllText(Path.Combine(_gameFolder, "Vault", file + ".json"), "{}");
             }
             File.WriteAllText(ConfigFile, "[Item Spawner Settings]\n" + settings);
-            new Harmony(nameof(JobTests)).UnpatchAll();
+            new Harmony(nameof(FeatureTests)).UnpatchAll();
 
             var console = Console.Out;
             var log = new StringWriter();
